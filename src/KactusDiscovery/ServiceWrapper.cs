@@ -1,0 +1,22 @@
+using System;
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Crea el canal WCF hacia el servidor de aplicaciones: net.tcp, sin seguridad, con sesion.
+    /// valueA es el host del servidor y valueB su puerto; el servicio escucha en la ruta que lleva
+    /// el nombre del contrato.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(String valueA, String valueB)
+        {
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
+            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            Channel = new ChannelFactory<T>(binding, address).CreateChannel();
+        }
+    }
+}
