@@ -21,6 +21,7 @@ namespace KNmRcontBD.ServiceReference
         Object AS_DataRequest(string ProviderName, Object[] Data);
 
         [OperationContractAttribute(Action = "http://kactus/IKNmRcontWCF/AS_GetProviderNames", ReplyAction = "http://kactus/IKNmRcontWCF/AS_GetProviderNamesResponse")]
+        [ServiceKnownType(typeof(object[]))]
         Object AS_GetProviderNames();
 
         [OperationContractAttribute(Action = "http://kactus/IKNmRcontWCF/AS_GetParams", ReplyAction = "http://kactus/IKNmRcontWCF/AS_GetParamsResponse")]

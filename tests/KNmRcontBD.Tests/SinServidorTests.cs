@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using KNmRcontBD;
 using Xunit;
@@ -11,16 +9,10 @@ namespace KNmRcontBD.Tests
     /// </summary>
     public class SinServidorTests
     {
-        private const string Inactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
-
         private static KNmRcont Conectar()
         {
-            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
-            libre.Start();
-            int puerto = ((IPEndPoint)libre.LocalEndpoint).Port;
-            libre.Stop();
             KNmRcont rcont = new KNmRcont();
-            rcont.Set_Appserver("localhost", puerto.ToString());
+            rcont.Set_Appserver("localhost", ConServidor.PuertoLibre().ToString());
             return rcont;
         }
 
@@ -44,8 +36,8 @@ namespace KNmRcontBD.Tests
             COMException generic = Assert.Throws<COMException>(() => rcont.Generic(new object[] { 1 }, out _));
             COMException fecha = Assert.Throws<COMException>(() => rcont.BuscarFechaServidor());
 
-            Assert.Matches(@"^System\.ServiceModel\.\w+Exception" + Inactividad + "$", generic.Message);
-            Assert.Matches(@"^System\.ServiceModel\.\w+Exception  " + Inactividad + "$", fecha.Message);
+            Assert.Matches(@"^System\.ServiceModel\.\w+Exception" + ConServidor.Inactividad + "$", generic.Message);
+            Assert.Matches(@"^System\.ServiceModel\.\w+Exception  " + ConServidor.Inactividad + "$", fecha.Message);
         }
     }
 }
