@@ -57,14 +57,15 @@ namespace KNmRcontBD
         }
 
         /// <summary>
-        /// Set_Appserver builds a new channel on every call and replaces the previous one without
-        /// closing it. The two values are kept so that InicializaServer can rebuild the same
-        /// channel.
+        /// Set_Appserver builds a new channel on every call and aborts the previous one. The two
+        /// values are kept so that InicializaServer can rebuild the same channel.
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+
+            if (com != null) ((System.ServiceModel.IClientChannel)com).Abort();
 
             var channelFactory = new KactusDiscovery.ServiceWrapper<KNmRcontBD.ServiceReference.IKNmRcontWCF>(valueA, valueB);
             com = channelFactory.Channel;
@@ -97,15 +98,11 @@ namespace KNmRcontBD
                 if (res == null) return DBNull.Value;
                 return res;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException err)
             {
-                // Unlike the read-only calls below, a timeout here reconnects and sends the same
-                // delta again. The server may have applied the first attempt before the reply
-                // timed out.
-                InicializaServer();
-                Object res = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (res == null) return DBNull.Value;
-                return res;
+                // A timeout does not send the delta again: the server may have applied it before
+                // the reply timed out.
+                throw new COMException(err.GetType().FullName + Message);
             }
             catch (Exception err)
             {
@@ -531,8 +528,8 @@ namespace KNmRcontBD
             }
             catch (System.ServiceModel.CommunicationException)
             {
-                // EjecutarSQL reconnects on both communication errors and timeouts and then sends
-                // the statement again. After a timeout it may therefore run twice on the server.
+                // EjecutarSQL reconnects on communication errors and then sends the statement
+                // again. A timeout is raised instead, because the server may already have run it.
                 InicializaServer();
                 object[] parametros = (object[])pDataIN;
                 object[] arrSalida;
@@ -540,14 +537,9 @@ namespace KNmRcontBD
                 pDataOUT = arrSalida;
                 return res;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException err)
             {
-                InicializaServer();
-                object[] parametros = (object[])pDataIN;
-                object[] arrSalida;
-                int res = com.EjecutarSQL(parametros, out arrSalida, out pStError);
-                pDataOUT = arrSalida;
-                return res;
+                throw new COMException(err.GetType().FullName + "  " + Message);
             }
             catch (Exception err)
             {
@@ -565,8 +557,8 @@ namespace KNmRcontBD
 
         /// <summary>
         /// A faulted channel must be aborted, because Close on a faulted WCF channel throws. Any
-        /// other state is closed normally. Only the current channel is released; channels replaced
-        /// by earlier Set_Appserver calls are not.
+        /// other state is closed normally. Channels replaced by earlier Set_Appserver calls were
+        /// already aborted there.
         /// </summary>
         public void Dispose()
         {

@@ -27,6 +27,12 @@ namespace AppServer
         private readonly List<TcpClient> conexiones = new List<TcpClient>();
         private TcpListener listener;
 
+        /// <summary>
+        /// Espera antes de enviar cada respuesta, con el trabajo ya hecho: las pruebas la usan para
+        /// que la respuesta llegue despues del timeout del cliente.
+        /// </summary>
+        public TimeSpan RetrasoRespuesta { get; set; }
+
         #endregion
 
         public ServidorAplicaciones(int puerto)
@@ -108,6 +114,7 @@ namespace AppServer
                 {
                     byte[] datos = LeerBytes(red, LeerTamano(red));
                     Message respuesta = Despachar(servicio, codificador.ReadMessage(new ArraySegment<byte>(datos), buffers));
+                    Thread.Sleep(RetrasoRespuesta);
                     ArraySegment<byte> salida = codificador.WriteMessage(respuesta, int.MaxValue, buffers);
                     red.WriteByte(0x06);
                     EscribirTamano(red, salida.Count);

@@ -1,11 +1,14 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Xunit;
 
 namespace KNmRcontBD.Tests
 {
     /// <summary>
-    /// La conexion caida (Stop y Start del servidor) y el canal cerrado por Dispose.
+    /// La conexion caida (Stop y Start del servidor), la respuesta que llega despues del timeout y
+    /// el canal cerrado por Dispose.
     /// </summary>
     public class ReconexionTests : ConServidor
     {
@@ -13,6 +16,16 @@ namespace KNmRcontBD.Tests
         {
             servidor.Stop();
             servidor.Start();
+        }
+
+        /// <summary>
+        /// El servidor hace el trabajo y responde a los 2 s; el canal actual espera 0,5 s.
+        /// </summary>
+        private void RespuestaTardia()
+        {
+            servidor.RetrasoRespuesta = TimeSpan.FromSeconds(2);
+            object canal = typeof(KNmRcont).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(rcont);
+            ((IContextChannel)canal).OperationTimeout = TimeSpan.FromMilliseconds(500);
         }
 
         [Fact]
@@ -27,6 +40,25 @@ namespace KNmRcontBD.Tests
 
             CaerConexion();
             Assert.Equal(new object[] { new object[] { "ruta" } }, Sql("SELECT RUTA FROM PROGRAMAS"));
+        }
+
+        [Fact]
+        public void AS_ApplyUpdates_y_EjecutarSQL_TrasUnTimeout_NoReenvianLosCambios()
+        {
+            Login("usuario", out _);
+            object owner = null;
+
+            RespuestaTardia();
+            COMException err = Assert.Throws<COMException>(() => rcont.AS_ApplyUpdates("PROGRAMAS", new object[] { new object[] { "NOMINA", "ruta" } }, 0, out _, ref owner));
+            Assert.EndsWith(Inactividad, err.Message);
+            servidor.RetrasoRespuesta = TimeSpan.Zero;
+            Assert.Single(Sql("SELECT * FROM PROGRAMAS"));
+
+            RespuestaTardia();
+            err = Assert.Throws<COMException>(() => Sql("INSERT INTO PROGRAMAS VALUES ('NOMINA', 'ruta')"));
+            Assert.EndsWith(Inactividad, err.Message);
+            servidor.RetrasoRespuesta = TimeSpan.Zero;
+            Assert.Equal(2, Sql("SELECT * FROM PROGRAMAS").Length);
         }
 
         [Fact]
