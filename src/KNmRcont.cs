@@ -1,7 +1,6 @@
 using System;
 using Midas;
 using System.Runtime.InteropServices;
-using KNmRcontBD;
 
 namespace KNmRcontBD
 {
