@@ -18,8 +18,8 @@ namespace KNmRcontBD
         private object g_data_in;
         private object g_data_out;
         private String g_Txterror;
-        private String g_valueA;
-        private String g_valueB;
+        private String g_host;
+        private String g_puerto;
         /// <summary>
         /// This is the message shown to the COM caller when a call times out or the connection is
         /// lost without a reconnect. It is prefixed with the .NET exception type name.
@@ -43,7 +43,7 @@ namespace KNmRcontBD
             // Reconnection reuses the two values from the last Set_Appserver call and the login
             // data kept by the last ProgramLogin. If either was never called, this rebuilds the
             // channel from whatever is stored, possibly nulls.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_puerto);
             // InicializaServer treats ProgramLogin returning 1 as a failed login and raises it
             // with the server's error text. Any other value, including the 0 that ProgramLogin
             // returns after a communication error or timeout, lets the caller go on and retry its
@@ -61,8 +61,8 @@ namespace KNmRcontBD
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_puerto = valueB;
 
             if (com != null) ((System.ServiceModel.IClientChannel)com).Abort();
 
