@@ -24,7 +24,7 @@ namespace KNmRcontBD
         /// This is the message shown to the COM caller when a call times out or the connection is
         /// lost without a reconnect. It is prefixed with the .NET exception type name.
         /// </summary>
-        String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        String MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         #endregion
 
@@ -101,7 +101,7 @@ namespace KNmRcontBD
             {
                 // A timeout does not send the delta again: the server may have applied it before
                 // the reply timed out.
-                throw new COMException(err.GetType().FullName + Message);
+                throw new COMException(err.GetType().FullName + MensajeInactividad);
             }
             catch (Exception err)
             {
@@ -193,7 +193,7 @@ namespace KNmRcontBD
             }
             catch (System.TimeoutException err)
             {
-                throw new COMException(err.GetType().FullName + Message);
+                throw new COMException(err.GetType().FullName + MensajeInactividad);
             }
             catch (Exception err)
             {
@@ -218,7 +218,7 @@ namespace KNmRcontBD
             }
             catch (System.TimeoutException err)
             {
-                throw new COMException(err.GetType().FullName + Message);
+                throw new COMException(err.GetType().FullName + MensajeInactividad);
             }
             catch (Exception err)
             {
@@ -243,7 +243,7 @@ namespace KNmRcontBD
             }
             catch (System.TimeoutException err)
             {
-                throw new COMException(err.GetType().FullName + Message);
+                throw new COMException(err.GetType().FullName + MensajeInactividad);
             }
             catch (Exception err)
             {
@@ -268,7 +268,7 @@ namespace KNmRcontBD
             }
             catch (System.TimeoutException err)
             {
-                throw new COMException(err.GetType().FullName + Message);
+                throw new COMException(err.GetType().FullName + MensajeInactividad);
             }
             catch (Exception err)
             {
@@ -292,7 +292,7 @@ namespace KNmRcontBD
             }
             catch (System.TimeoutException err)
             {
-                throw new COMException(err.GetType().FullName + Message);
+                throw new COMException(err.GetType().FullName + MensajeInactividad);
             }
             catch (Exception err)
             {
@@ -373,11 +373,11 @@ namespace KNmRcontBD
             }
             catch (System.ServiceModel.CommunicationException err)
             {
-                throw new COMException(err.GetType().FullName + Message);
+                throw new COMException(err.GetType().FullName + MensajeInactividad);
             }
             catch (System.TimeoutException err)
             {
-                throw new COMException(err.GetType().FullName + Message);
+                throw new COMException(err.GetType().FullName + MensajeInactividad);
             }
             catch (Exception err)
             {
@@ -397,11 +397,11 @@ namespace KNmRcontBD
             }
             catch (System.ServiceModel.CommunicationException err)
             {
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException err)
             {
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception err)
             {
@@ -421,11 +421,11 @@ namespace KNmRcontBD
             }
             catch (System.ServiceModel.CommunicationException err)
             {
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException err)
             {
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception err)
             {
@@ -448,11 +448,11 @@ namespace KNmRcontBD
             }
             catch (System.ServiceModel.CommunicationException err)
             {
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException err)
             {
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception err)
             {
@@ -474,11 +474,11 @@ namespace KNmRcontBD
             }
             catch (System.ServiceModel.CommunicationException err)
             {
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException err)
             {
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception err)
             {
@@ -499,11 +499,11 @@ namespace KNmRcontBD
             }
             catch (System.ServiceModel.CommunicationException err)
             {
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException err)
             {
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception err)
             {
@@ -538,7 +538,7 @@ namespace KNmRcontBD
             }
             catch (System.TimeoutException err)
             {
-                throw new COMException(err.GetType().FullName + "  " + Message);
+                throw new COMException(err.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception err)
             {
