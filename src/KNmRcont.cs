@@ -52,7 +52,6 @@ namespace KNmRcontBD
             {
                 throw new COMException(g_Txterror);
             }
-            return;
         }
 
         /// <summary>
@@ -465,8 +464,7 @@ namespace KNmRcontBD
             try
             {
                 Object[] parametros = (Object[])pDataIN;
-                int res = com.GenerarRMT(parametros);
-                return res;
+                return com.GenerarRMT(parametros);
             }
             catch (System.ServiceModel.FaultException err)
             {
